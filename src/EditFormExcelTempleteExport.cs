@@ -207,6 +207,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             // work on the header cells of the current sheet.
             if (!base.WriteData())
                 return false;
+            SetCellTitleStyle(TableValue.Columns.Count);
             SetRequiredColor();
             SetCellAudtoWidth(TableValue.Columns.Count);
 
@@ -277,7 +278,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             {
                 // Starts from the current width in characters (width units are 1/256 of a
                 // character) so a column never shrinks below it.
-                int maxLength = NpoiHelper.WorkSheet.GetColumnWidth(i) / 256;
+                int maxLength = (int)NpoiHelper.WorkSheet.GetColumnWidth(i) / 256;
                 for (int j = 0; j <= NpoiHelper.WorkSheet.LastRowNum; j++)
                 {
                     var row = NpoiHelper.WorkSheet.GetRow(j);

@@ -130,11 +130,10 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                                     case JTokenType.Array:
                                         foreach (var i in value)
                                         {
-                                            // First throws when an array item has no matching
-                                            // option value; the single-value branch below yields
-                                            // an empty label instead.
-                                            var option = options.First(m => m.Value<string>("value") == i.ToString());
-                                            listOptions.Add(option.Value<string>("label"));
+                                            // An item with no matching option value yields an
+                                            // empty label, as in the single-value branch below.
+                                            var option = options.FirstOrDefault(m => m.Value<string>("value") == i.ToString());
+                                            listOptions.Add(option == null ? null : option.Value<string>("label"));
                                         }
                                         if (listOptions.Count > 0)
                                         {
@@ -178,9 +177,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                                         }
                                         continue;
                                     case JTokenType.Date:
-                                        // hh is the 12-hour clock with no AM/PM marker, so 14:05
-                                        // is written as 02:05.
-                                        row.SetField<string>(column.title, value.ToObject<DateTime>().ToString("yyyy-MM-dd hh:mm:ss"));
+                                        row.SetField<string>(column.title, value.ToObject<DateTime>().ToString("yyyy-MM-dd HH:mm:ss"));
                                         continue;
                                     case JTokenType.Property:
                                     case JTokenType.Undefined:

@@ -146,7 +146,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                 var result = new JObject();
                 foreach (var ele in controls)
                 {
-                    if (ele.Value<string>("type") == "es-cf-file-upload")
+                    if (ele.Value<string>("type") == "es-cf-file-upload" || ele.Value<string>("type") == "hidden")
                     {
                         continue;
                     }

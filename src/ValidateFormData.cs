@@ -2,7 +2,6 @@ using TortaVia.Cache;
 using TortaVia.NetTrmp.CustomerForm.Model;
 using TortaVia.NetTrmp.Common.BLL;
 using TortaVia.NetTrmp.Common.Model;
-using TortaVia.NetTrmp.Environment;
 using TortaVia.Utility;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -175,9 +174,9 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                         }
                         if (!string.IsNullOrWhiteSpace(obj.Type) && obj.Type.ToLower()=="enum")
                         {
-                            // This is a plain substring search in the EnumType text, so "a" passes
-                            // against "abc,def" and an empty value always passes.
-                            if (obj.EnumType.IndexOf(value) == -1)
+                            // The value must be one of the comma-separated items; an empty value
+                            // passes, since Required decides emptiness.
+                            if (!string.IsNullOrEmpty(value) && !obj.EnumType.Split(',').Select(m => m.Trim()).Contains(value))
                             {
                                 errorMsg = formRules.title + "的值必须为" + obj.EnumType + "中的一个";
                                 return false;
@@ -228,11 +227,8 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                         {
                             if (optionItems.Count() > 0)
                             {
-                                // This lookup compares labels exactly after trimming only the
-                                // input, while the membership test above ignored case, so a value
-                                // differing only in case passes and is then silently left out of
-                                // the result.
-                                JToken selectedOption = optionItems.FirstOrDefault(optionItem => optionItem.Value<string>("label") == valueItem.Trim());
+                                // Labels compare as in the membership test above: trimmed, case aside.
+                                JToken selectedOption = optionItems.FirstOrDefault(optionItem => optionItem.Value<string>("label").ToLower().Trim() == valueItem.ToLower().Trim());
                                 if (selectedOption != null)
                                 {
                                     string guid = selectedOption.Value<string>("value");
@@ -265,7 +261,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                     }
                     if (valueArray.Count() > 0 && optionItems.Count() > 0)
                     {
-                        JToken selectedOption = optionItems.FirstOrDefault(optionItem => optionItem.Value<string>("label") == valueArray[0].Trim());
+                        JToken selectedOption = optionItems.FirstOrDefault(optionItem => optionItem.Value<string>("label").ToLower().Trim() == valueArray[0].ToLower().Trim());
                         if (selectedOption != null)
                         {
                             string guid = selectedOption.Value<string>("value");
