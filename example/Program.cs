@@ -84,7 +84,8 @@ namespace TortaVia.NetTrmp.CustomerForm.Example
         {
             var demo = JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "demo.json")));
             var sharePeople = demo["DirectSharePeople"].ToObject<List<DirectSharePeople>>();
-            sharePeople.ForEach(m => m.DirectShareId = demo["DirectShareId"].ToObject<Guid>());
+            var shareId = demo["DirectShareId"].ToObject<Guid>();
+            sharePeople.ForEach(m => m.DirectShareId = shareId);
             using (var conn = NetTrmpEnvironment.CreateConnection())
             {
                 conn.Execute("INSERT INTO Company (ID, Name, State) VALUES (@ID, @Name, @State) ON CONFLICT (ID) DO UPDATE SET Name = EXCLUDED.Name, State = EXCLUDED.State", demo["Companies"].ToObject<List<Company>>());
