@@ -276,9 +276,9 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
         {
             for (int i = 0; i < colLength; i++)
             {
-                // Starts from the current width in characters (width units are 1/256 of a
-                // character) so a column never shrinks below it.
-                int maxLength = (int)NpoiHelper.WorkSheet.GetColumnWidth(i) / 256;
+                // Starts from the current width counted in the 180-unit steps written below, so a
+                // column never shrinks below it.
+                int maxLength = (int)Math.Ceiling(NpoiHelper.WorkSheet.GetColumnWidth(i) / 180);
                 for (int j = 0; j <= NpoiHelper.WorkSheet.LastRowNum; j++)
                 {
                     var row = NpoiHelper.WorkSheet.GetRow(j);

@@ -92,6 +92,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             this.modelCodes = modelCodes;
             this.levelTypeIds = levelTypeIds;
             this.year = year;
+            this.playType = planType;
             this.templeteName = templeteName;
         }
 

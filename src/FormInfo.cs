@@ -39,10 +39,11 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
         /// </summary>
         public static bool Update(Model.FormInfo model)
         {
-            // The cached entry is evicted before the write, so the next GetModelByCache reloads
-            // from storage.
+            // The cached entry is evicted after the write, so the next GetModelByCache reloads
+            // the new row from storage.
+            var result = dal.Update(model);
             DeleteCache(model.FormId);
-            return dal.Update(model);
+            return result;
         }
 
         /// <summary>
@@ -50,8 +51,9 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
         /// </summary>
         public static bool Delete(Guid FormId)
         {
+            var result = dal.Delete(FormId);
             DeleteCache(FormId);
-            return dal.Delete(FormId);
+            return result;
         }
 
         /// <summary>

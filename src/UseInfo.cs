@@ -36,8 +36,9 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
 		{
             // Eviction reads DirectShareId and TargetName from the model, so both must be set
             // before saving.
+            var result = dal.Add(model);
             DeleteCache(model);
-            return dal.Add(model);
+            return result;
 		}
 
 		/// <summary>
@@ -45,8 +46,16 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
 		/// </summary>
 		public static bool Update(Model.UseInfo model)
 		{
+            // The stored record is read before the write, so the keys of its old share and target
+            // are evicted as well as the new ones.
+            var old = GetModel(model.UseId);
+            var result = dal.Update(model);
+            if (old != null)
+            {
+                DeleteCache(old);
+            }
             DeleteCache(model);
-            return dal.Update(model);
+            return result;
 		}
 
 		/// <summary>
@@ -61,8 +70,9 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             {
                 return true;
             }
+            var result = dal.Delete(UseId);
             DeleteCache(model);
-			return dal.Delete(UseId);
+			return result;
 		}
 
 		/// <summary>
@@ -95,9 +105,13 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
         public static Model.UseInfo GetModelByCache(Guid UseId, string TargetName = null)
         {
             var cacheKey = "UseInfoModel-" + UseId;
-            // TargetName is not part of the key, so the first caller's filter decides what is
-            // cached for this UseId.
-            return NetTrmpEnvironment.InProcessCache.GetOrAddCache(cacheKey, key => GetModel(UseId, TargetName));
+            // TargetName is not part of the key, so only the unfiltered record is cached; a
+            // filtered lookup goes straight to storage.
+            if (TargetName != null)
+            {
+                return GetModel(UseId, TargetName);
+            }
+            return NetTrmpEnvironment.InProcessCache.GetOrAddCache(cacheKey, key => GetModel(UseId));
         }
                 /// <summary>
         /// 通过搜索类获取对象列表

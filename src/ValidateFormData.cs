@@ -206,6 +206,10 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                         bMutiple = true;
                         tipText = "多选";
                     }
+                    else
+                    {
+                        tipText = "单选";
+                    }
                 }
                 else
                 {
@@ -278,10 +282,10 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             switch (formRules.type.ToLower())
             {
                 case "es-cf-people-select":
-                    // The person lookup runs only when the rule has validate entries, and
-                    // checkValue, when given, must equal the found person's Name exactly after
-                    // trimming checkValue.
-                    if (validateObj != null && validateObj.Count > 0)
+                    // The person lookup runs only when the rule has validate entries and a value
+                    // is given (Required decides emptiness), and checkValue, when given, must
+                    // equal the found person's Name exactly after trimming checkValue.
+                    if (validateObj != null && validateObj.Count > 0 && !string.IsNullOrEmpty(value))
                     {
                         var recordObj = TortaVia.NetTrmp.Common.BLL.People.GetModelByCache(value);
                         if (recordObj == null)
@@ -455,6 +459,10 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                     if (formRules.props?.Value<string>("mode")?.ToLower() == "multiple" || formRules.props?.Value<string>("mode")?.ToLower() == "tags")
                     {
                         tipText = "多选";
+                    }
+                    else
+                    {
+                        tipText = "单选";
                     }
                 }
                 else

@@ -42,6 +42,7 @@ namespace TortaVia.NetTrmp.CustomerForm.Tests
             Assert.False(UseInfo.Exists(model.UseId, Guid.NewGuid()));
 
             Assert.Equal(target, UseInfo.GetModelByCache(model.UseId).TargetName);
+            Assert.Null(UseInfo.GetModelByCache(model.UseId, "other"));
             model.Priority = 5;
             Assert.True(UseInfo.Update(model));
             Assert.Equal(5, UseInfo.GetModelByCache(model.UseId).Priority);

@@ -31,6 +31,7 @@ namespace TortaVia.NetTrmp.CustomerForm.Tests
         [InlineData("{'type':'checkbox','title':'颜色'," + Options + "}", "red|GREEN", "", true, "r|g")]
         [InlineData("{'type':'checkbox','title':'颜色'," + Options + "}", "Red|red", "", false, "不可重复")]
         [InlineData("{'type':'es-cf-people-select','title':'经办人','validate':[{'required':true}]}", "nobody", "", false, "人员表中不存在")]
+        [InlineData("{'type':'es-cf-people-select','title':'经办人','validate':[{'required':false}]}", "", "", true, "")]
         [InlineData("{'type':'es-cf-people-select','title':'经办人','validate':[{'required':true}]}", "zhangsan", "李四", false, "不对应")]
         [InlineData("{'type':'es-cf-people-select','title':'经办人','validate':[{'required':true}]}", "zhangsan", " 张三 ", true, "zhangsan")]
         [InlineData("{'type':'es-cf-company-select','title':'机构','validate':[{'required':true}]}", "01|99", "", false, "机构表中不存在")]
