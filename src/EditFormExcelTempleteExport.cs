@@ -203,13 +203,13 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
 
 
             NpoiHelper = Helper as Helper;
-            // The main sheet must be written first, because SetRequiredColor and SetCellAudtoWidth
+            // The main sheet must be written first, because SetRequiredColor and SetCellAutoWidth
             // work on the header cells of the current sheet.
             if (!base.WriteData())
                 return false;
             SetCellTitleStyle(TableValue.Columns.Count);
             SetRequiredColor();
-            SetCellAudtoWidth(TableValue.Columns.Count);
+            SetCellAutoWidth(TableValue.Columns.Count);
 
             //写入说明文档
             NpoiHelper.CreatSheet(DescriptSheetName);
@@ -219,11 +219,11 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             if (CompanyTable != null && CompanyTable.Rows.Count > 0)
             {
                 // Created only when some company-select field filled CompanyTable;
-                // SetCellAudtoWidth(2) then sizes its two columns because this sheet is now
+                // SetCellAutoWidth(2) then sizes its two columns because this sheet is now
                 // current.
                 NpoiHelper.CreatSheet(CompanySheetName);
                 NpoiHelper.WriteData(CompanyTable, "A1", true, true);
-                SetCellAudtoWidth(2);
+                SetCellAutoWidth(2);
             }
             return true;
         }
@@ -238,7 +238,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                 // First throws on an empty or all-blank Descriptions, since no lines are left
                 // after splitting.
                 string longestDesc=   Descriptions.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).OrderByDescending(m => m.Length).First();
-                int maxLenth=Encoding.UTF8.GetBytes(longestDesc).Length;
+                int maxLength=Encoding.UTF8.GetBytes(longestDesc).Length;
 
                 ICellStyle cellStyle = NpoiHelper.Workbook.CreateCellStyle();
                 cellStyle.WrapText = true;
@@ -246,7 +246,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
 
                 // Width is capped at 255 bytes times 180 units; for example a longest line of 40
                 // UTF-8 bytes gives 7200.
-                NpoiHelper.SetColWidth("A1",(maxLenth>=255?255:maxLenth)*180);
+                NpoiHelper.SetColWidth("A1",(maxLength>=255?255:maxLength)*180);
         }
 
         /// <summary>
@@ -272,7 +272,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
         /// 设置单元格自动宽度
         /// </summary>
         /// <param name="colLength"></param>
-        private void SetCellAudtoWidth(int colLength)
+        private void SetCellAutoWidth(int colLength)
         {
             for (int i = 0; i < colLength; i++)
             {

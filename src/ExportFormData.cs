@@ -17,13 +17,13 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
     public class ExportFormData<T> : Excel.Export
         where T:CustomerFormBase
     {
-        List<T> ExportDateList = new List<T>();
+        List<T> ExportDataList = new List<T>();
         List<JToken> FormRules = new List<JToken>();
 
         public ExportFormData(string target,string username,string companyId, List<T> dataList)
             : base()
         {
-            this.ExportDateList = dataList;
+            this.ExportDataList = dataList;
 
             // With no records, or records without a stored form id, the rules come from the
             // current form for target, user and company; otherwise each distinct form id used by
@@ -31,9 +31,9 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             if (dataList.Count == 0 || dataList[0].EditFormId == Guid.Empty)
             {
                 Guid editFormId;
-                Guid searchFormId;
-                string exportOption;
-                var rules = ValidateFormData.GetFormRules(target, username,companyId, out editFormId, out searchFormId, out exportOption);
+                Guid viewFormId;
+                string errorMsg;
+                var rules = ValidateFormData.GetFormRules(target, username,companyId, out editFormId, out viewFormId, out errorMsg);
                 if (rules != null)
                 {
                     FormRules.Add(rules);
@@ -46,8 +46,8 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                 {
                     if (item != Guid.Empty)
                     {
-                        string exportOption;
-                        var rules = ValidateFormData.GetFormRules(item, out exportOption);
+                        string errorMsg;
+                        var rules = ValidateFormData.GetFormRules(item, out errorMsg);
                         if (rules != null)
                         {
                             FormRules.Add(rules);
@@ -101,7 +101,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             {
                 TableValue.Columns.Add(item);
             }
-            foreach (var item in ExportDateList)
+            foreach (var item in ExportDataList)
             {
                 var obj = item.ToMergedObject();
                 DataRow row = TableValue.NewRow();

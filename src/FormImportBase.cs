@@ -51,7 +51,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
         /// <summary>
         /// 计划类型
         /// </summary>
-        private int playType;
+        private int planType;
         /// <summary>
         /// 模板名称
         /// </summary>
@@ -92,7 +92,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             this.modelCodes = modelCodes;
             this.levelTypeIds = levelTypeIds;
             this.year = year;
-            this.playType = planType;
+            this.planType = planType;
             this.templeteName = templeteName;
         }
 

@@ -305,8 +305,8 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                     //找到所有的机构编码，然后调用公共接口获取机构信息
                     if (validateObj != null && validateObj.Count > 0 && validateObj[0].Required.GetValueOrDefault())
                     {
-                        var userNos = value.Split('|');
-                        foreach (var orgCode in userNos)
+                        var orgCodes = value.Split('|');
+                        foreach (var orgCode in orgCodes)
                         {
                             var recordObj = TortaVia.NetTrmp.Common.BLL.Company.GetModelByCache(orgCode);
                             if (recordObj == null)
