@@ -19,9 +19,6 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
         public ExcelCompanyExport()
             : base()
         {
-            // Assigns the property to itself, so MaxCompany stays null until a caller sets it
-            // after construction.
-            this.MaxCompany = MaxCompany;
         }
 
         /// <summary>

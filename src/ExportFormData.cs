@@ -114,7 +114,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                         var value = obj.GetValue(column.field);
                         if (column.options != null)
                         {
-                            var options = ((JToken)column.options).Children();
+                            var options = column.options.Children();
 
                             var listOptions = new JArray();
                             if (options.Count() > 0)
@@ -163,7 +163,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                                         {
                                             if (i.Length > 0)
                                             {
-                                                var option = options.Where(m => m.Value<string>("value") == i.ToString()).FirstOrDefault();
+                                                var option = options.Where(m => m.Value<string>("value") == i).FirstOrDefault();
                                                 listOptions.Add(option == null ? null : option.Value<string>("label"));
                                             }
                                         }

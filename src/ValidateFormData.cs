@@ -121,17 +121,17 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                                 // For number fields Length, MaxLength and MinLength bound the
                                 // numeric value, not its digit count: with MaxLength 100, "150"
                                 // fails and "99.5" passes.
-                                if (obj.Length.HasValue && obj.Length.Value != (decimal)valueDec)
+                                if (obj.Length.HasValue && obj.Length.Value != valueDec)
                                 {
                                     errorMsg = string.Format("{0}的值必须为{1}", formRules.title, obj.Length.Value);
                                     return false;
                                 }
-                                if (obj.MaxLength.HasValue && obj.MaxLength < (decimal)valueDec)
+                                if (obj.MaxLength.HasValue && obj.MaxLength < valueDec)
                                 {
                                     errorMsg = string.Format("{0}的值不能超过{1}",formRules.title, obj.MaxLength.Value);
                                     return false;
                                 }
-                                if (obj.MinLength.HasValue && obj.MinLength > (decimal)valueDec)
+                                if (obj.MinLength.HasValue && obj.MinLength > valueDec)
                                 {
                                     errorMsg = string.Format("{0}的值不能低于{1}", formRules.title, obj.MinLength.Value);
                                     return false;
@@ -353,7 +353,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
             List<ValidateInfo> result = new List<ValidateInfo>();
             if (validate != null)
             {
-                result = JsonConvert.DeserializeObject<List<ValidateInfo>>(validate.ToString()).ToList();
+                result = JsonConvert.DeserializeObject<List<ValidateInfo>>(validate.ToString());
             }
             return result;
         }
