@@ -262,7 +262,7 @@ namespace TortaVia.NetTrmp.CustomerForm.BLL
                 styleCell.FillForegroundColor = HSSFColor.LightCornflowerBlue.Index;
                 styleCell.FillPattern = FillPattern.SolidForeground;
                 var font = NpoiHelper.Workbook.CreateFont();
-                font.Boldweight = 700;
+                font.IsBold = true;
                 styleCell.SetFont(font);
                 cell.CellStyle = styleCell;
             }
